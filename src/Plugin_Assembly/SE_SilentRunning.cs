@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace SimpleMeads;
 
-public class SE_SilentRunning : StatusEffect
+public class SE_SilentRunning : SE_Stats
 {
 	[Header("__Silent Running__")]
 	public float m_noiseModifier;
