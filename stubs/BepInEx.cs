@@ -72,12 +72,13 @@ namespace BepInEx.Configuration {
 			}
 		}
 		public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description) {
-			if (entries.TryGetValue(section + "\n" + key, out ConfigEntryBase bound)) {
+			string id = section + "\n" + key;
+			if (entries.TryGetValue(id, out ConfigEntryBase bound)) {
 				return (ConfigEntry<T>)bound;
 			}
 			ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-			entries[section + "\n" + key] = entry;
-			if (saved.TryGetValue(section + "\n" + key, out string text)) {
+			entries[id] = entry;
+			if (saved.TryGetValue(id, out string text)) {
 				try {
 					entry.Value = (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture);
 				} catch (FormatException) {
