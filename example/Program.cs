@@ -29,7 +29,7 @@ public static class Program {
 		Player player = gameObject.AddComponent<Player>();
 		gameObject.AddComponent<Animator>();
 		gameObject.AddComponent<CharacterAnimEvent>();
-		gameObject.AddComponent<VisEquipment>();
+		gameObject.AddComponent<VisEquipment>().m_rightHand = new GameObject("RightHand").transform;
 		ItemDrop.ItemData ore = new ItemDrop.ItemData();
 		ore.m_shared.m_name = "CopperOre";
 		ore.m_shared.m_teleportable = false;

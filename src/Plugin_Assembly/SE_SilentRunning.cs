@@ -38,7 +38,7 @@ public class SE_SilentRunning : SE_Stats
 
 	public override void UpdateStatusEffect(float dt) 
 	{
-        if (m_weaponNoiseReduction > 0f && !returnNoise)
+        if (m_weaponNoiseReduction > 0f && !returnNoise && m_character.GetComponentInChildren<VisEquipment>().m_rightHand.gameObject.GetComponent<ItemDrop>() != null)
         {
             m_weapon = m_character.GetComponentInChildren<VisEquipment>().m_rightHand.gameObject.GetComponent<ItemDrop>().m_itemData;
 			if(m_enableLogging) Debug.Log("Character Weapon = " + m_weapon.m_shared.m_name);

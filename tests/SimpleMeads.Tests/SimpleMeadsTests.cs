@@ -187,12 +187,13 @@ namespace SimpleMeads.Tests {
 		[Fact]
 		public void TheWeaponsHitNoiseDropsWhileTheEffectLasts() {
 			Player player = Mod.PlayerWith("SM_Noise_Reduction");
+			SE_SilentRunning silent = Mod.Effect<SE_SilentRunning>(player, "SM_Noise_Reduction");
+			silent.m_weaponNoiseReduction = 4f;
+			player.FixedUpdate();
 			GameObject club = new GameObject("Club");
 			ItemDrop.ItemData weapon = club.AddComponent<ItemDrop>().m_itemData;
 			weapon.m_shared.m_attack.m_attackHitNoise = 10f;
 			player.GetComponent<VisEquipment>().m_rightHand = club.transform;
-			SE_SilentRunning silent = Mod.Effect<SE_SilentRunning>(player, "SM_Noise_Reduction");
-			silent.m_weaponNoiseReduction = 4f;
 			silent.m_ttl = 0.1f;
 			player.FixedUpdate();
 			player.FixedUpdate();
